@@ -1,4 +1,3 @@
-using ConfigParser;
 using LegaConnector;
 using System;
 using System.Collections.Generic;
