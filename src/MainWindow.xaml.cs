@@ -43,7 +43,7 @@ namespace ScoreSender
                 URL_BASE_VOLLEYHUBAPI = App.config.GetValue("WEBSERVER", "endpoint", "");
             }
             //login api v2            
-            volleyHubApi = new VolleyHubApi(URL_BASE_VOLLEYHUBAPI, App.config.GetValue("SERVER", "username"), App.config.GetValue("SERVER", "password"),XSERVICEKEY, App.config.GetValue("ESCORESHEET", "deviceid", ""));
+            volleyHubApi = new VolleyHubApi(URL_BASE_VOLLEYHUBAPI, App.config.GetValue("SERVER", "username"), App.config.GetValue("SERVER", "password"),XSERVICEKEY, App.config.GetValue("ESCONNECTOR", "deviceid", ""));
             volleyHubApi.base_directory = App.base_directory;
             volleyHubApi.XSERVICESOFTWARE = "ES";
             volleyHubApi.OnLoginComplete += VolleyHubApi_OnLoginComplete;
@@ -51,7 +51,7 @@ namespace ScoreSender
             legaConnector.URL_BASE_VOLLEYHUBAPI = URL_BASE_VOLLEYHUBAPI;
             legaConnector.volleyHubApi = volleyHubApi;
             legaConnector.XSERVICEUSERKEY = XSERVICEKEY;
-            legaConnector.XSERVICEDEVICECODE = App.config.GetValue("ESCORESHEET", "deviceid", "");
+            legaConnector.XSERVICEDEVICECODE = App.config.GetValue("ESCONNECTOR", "deviceid", "");
             // Gives the device-id picker the same API instance, so its dialog works with the
             // session logged in above.
             LegaConnector.deviceId.vhapi = volleyHubApi;
