@@ -159,6 +159,11 @@ namespace ScoreSender
             Dispatcher.Invoke(() => {                
                 dataPnl.Visibility = Visibility.Visible;
                 lblMessage.Content = "";
+                SetLbl.Content = "Set " + legaConnector.match.set;
+                TeamName1Lbl.Content = legaConnector.match.TeamA.Name;
+                TeamPoint1Lbl.Content = legaConnector.match.scoreA;
+                TeamName2Lbl.Content = legaConnector.match.TeamB.Name;
+                TeamPoint2Lbl.Content = legaConnector.match.scoreB;
             });
         }
         private int last_error_code;
