@@ -46,7 +46,9 @@ namespace ScoreSender
                 string nameA = main.legaConnector.match.TeamA.Name.Length <= 20 ? main.legaConnector.match.TeamA.Name : main.legaConnector.match.TeamA.Name.Substring(0, 20);
                 string nameB = main.legaConnector.match.TeamB.Name.Length <= 20 ? main.legaConnector.match.TeamB.Name : main.legaConnector.match.TeamB.Name.Substring(0, 20);
                 icon.Text = nameA + " " + main.legaConnector.match.scoreA.ToString() + "\n" + nameB + " " + main.legaConnector.match.scoreB.ToString();
+                System.Drawing.Icon previousIcon = icon.Icon;
                 icon.Icon = new System.Drawing.Icon(typeof(App), "ok.ico");
+                previousIcon?.Dispose();
             };
             main.legaConnector.onError += (sender, error) =>
             {

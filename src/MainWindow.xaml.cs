@@ -149,8 +149,13 @@ namespace ScoreSender
             Process[] procs = Process.GetProcessesByName(curr.ProcessName);
             foreach (Process p in procs)
             {
-                if ((p.Id != curr.Id) && (p.MainModule.FileName == curr.MainModule.FileName))
-                    return true;
+                // A process of another user can't be read and is skipped.
+                try
+                {
+                    if ((p.Id != curr.Id) && (p.MainModule.FileName == curr.MainModule.FileName))
+                        return true;
+                }
+                catch (Win32Exception) { }
             }
             return false;
         }
