@@ -95,7 +95,6 @@ namespace ScoreSender
                  Thread thread = new Thread(new ThreadStart(legaConnector.start));
                 thread.Start(); 
                 
-                string Source = App.config.GetValue("ESCORESHEET", "source");                
                 // The status sender reads deviceId as it stands after the picker above, so this
                 // call must come after it.
                 volleyHubStatusSender = new VolleyHubStatusSender(URL_BASE_VOLLEYHUBAPI, deviceId, 2, "ScoreSender", version, "ScoreSender");
