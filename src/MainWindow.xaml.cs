@@ -321,7 +321,7 @@ namespace ScoreSender
         private void volleyStatusCommandEvent(object sender, VolleyHubStatusCommand cmd)
         {            
             Int32 nextstate = 0;
-            string onlyFeedbackRegister = "";
+            string infoFeedback = "";
             switch (cmd.Com)
             {
                 case 5:
@@ -376,7 +376,7 @@ namespace ScoreSender
             res.ID = cmd.ID;
             res.S = nextstate;
             res.Args = cmd.Args;
-            res.InfoFB = onlyFeedbackRegister;
+            res.InfoFB = infoFeedback;
             Commands.Add(res);
             volleyHubStatusSender.sendResultCommand(Commands.ToArray());
         }
